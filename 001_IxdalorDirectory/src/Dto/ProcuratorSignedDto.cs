@@ -1,0 +1,11 @@
+using Ixdalor.Directory.DTO;
+
+namespace Ixdalor.Directory.Dto
+{
+    public class ProcuratorSignedDto
+    {
+        public ProcuratorDto Procurador { get; set; }
+
+        public string SignedData { get; set; }
+    }
+}

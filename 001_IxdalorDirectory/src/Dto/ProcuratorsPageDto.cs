@@ -1,0 +1,12 @@
+using Ixdalor.Directory.DTO;
+using System.Collections.Generic;
+
+namespace Ixdalor.Directory.Dto
+{
+    public class ProcuratorsPageDto
+    {
+        public List<ProcuratorListDto> Procurators { get; set; }
+
+        public bool HasNext { get; set; }
+    }
+}
