@@ -1,4 +1,3 @@
-using Ixdalor.Directory.Integration.Dto.Association;
 
 namespace Ixdalor.Directory.Dto
 {

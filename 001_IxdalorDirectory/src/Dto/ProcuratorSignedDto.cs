@@ -1,4 +1,3 @@
-using Ixdalor.Directory.DTO;
 
 namespace Ixdalor.Directory.Dto
 {

@@ -1,4 +1,3 @@
-using Ixdalor.Directory.DTO;
 using System.Collections.Generic;
 
 namespace Ixdalor.Directory.Dto

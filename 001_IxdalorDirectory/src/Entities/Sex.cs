@@ -1,0 +1,8 @@
+namespace Domain.Ixdalor.Directory.Entities
+{
+    public enum Sex
+    {
+        Male,
+        Female
+    }
+}

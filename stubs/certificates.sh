@@ -1,0 +1,49 @@
+#!/usr/bin/env bash
+# Stand-in for the Windows certificate store and the service's HTTPS binding, for Mono.
+# Makes once, with openssl, a test CA whose name holds O=FNMT-RCM and two user certificates with
+# their keys, imports them into Mono's user store "My" (the CA into "Trust"), and gives each HTTPS
+# port named (default: 8443, the service's, and 8444, the tests') a listener certificate for
+# Mono's HttpListener. Running it again does no harm.
+# Usage: bash stubs/certificates.sh [PORT ...]
+set -eu
+dir="${IXDALOR_CERT_DIR:-$HOME/.ixdalor-certs}"
+password="${IXDALOR_CERT_PASSWORD:-ixdalor}"
+ports=("$@")
+[ ${#ports[@]} -gt 0 ] || ports=(8443 8444)
+mkdir -p "$dir"
+cd "$dir"
+
+if [ ! -f ca.pem ]; then
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -keyout ca.key -out ca.pem \
+    -subj "/C=ES/O=FNMT-RCM/OU=Pruebas/CN=AC FNMT Usuarios Pruebas" \
+    -addext "basicConstraints=critical,CA:true" -addext "keyUsage=critical,keyCertSign,cRLSign" 2>/dev/null
+fi
+openssl x509 -in ca.pem -outform DER -out ca.cer
+
+make_user() {  # name serial common-name
+  if [ ! -f "$1.pfx" ]; then
+    openssl req -newkey rsa:2048 -nodes -keyout "$1.key" -out "$1.csr" \
+      -subj "/C=ES/serialNumber=$2/CN=$3" 2>/dev/null
+    printf 'basicConstraints=CA:false\nkeyUsage=critical,digitalSignature,nonRepudiation,keyEncipherment\nextendedKeyUsage=clientAuth,emailProtection\n' > "$1.ext"
+    openssl x509 -req -in "$1.csr" -CA ca.pem -CAkey ca.key -set_serial "0x$2" -days 3650 \
+      -extfile "$1.ext" -out "$1.pem" 2>/dev/null
+    openssl pkcs12 -export -in "$1.pem" -inkey "$1.key" -certfile ca.pem -name "$3" \
+      -passout "pass:$password" -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -out "$1.pfx"
+  fi
+  openssl x509 -in "$1.pem" -outform DER -out "$1.cer"
+  certmgr -add -c My "$1.cer" >/dev/null
+  certmgr -importKey -c -p "$password" My "$1.pfx" >/dev/null
+}
+
+certmgr -add -c Trust ca.cer >/dev/null
+make_user user1 1A2B3C4D01 "PRUEBA UNO USUARIO"
+make_user user2 1A2B3C4D02 "PRUEBA DOS USUARIO"
+
+if [ ! -f listener.cer ]; then
+  makecert -r -n CN=localhost -sv listener.pvk listener.cer >/dev/null
+fi
+for port in "${ports[@]}"; do
+  httpcfg -del -port "$port" >/dev/null 2>&1 || true
+  httpcfg -add -port "$port" -pvk listener.pvk -cert listener.cer >/dev/null
+done
+echo "Test certificates in $dir (password $password); HTTPS ports: ${ports[*]}"
