@@ -1,0 +1,8 @@
+using System;
+
+namespace Ixdalor.Signature.Forms.Api.Exceptions
+{
+    public class IncorrectSignatureOperationException : Exception
+    {
+    }
+}
