@@ -2,14 +2,14 @@
 # Stand-in for the Windows certificate store and the service's HTTPS binding, for Mono.
 # Makes once, with openssl, a test CA whose name holds O=FNMT-RCM and two user certificates with
 # their keys, imports them into Mono's user store "My" (the CA into "Trust"), and gives each HTTPS
-# port named (default: 8443, the service's, and 8444, the tests') a listener certificate for
+# port named (default: 8443, the service's, 8444 and 8445, the tests') a listener certificate for
 # Mono's HttpListener. Running it again does no harm.
 # Usage: bash stubs/certificates.sh [PORT ...]
 set -eu
 dir="${IXDALOR_CERT_DIR:-$HOME/.ixdalor-certs}"
 password="${IXDALOR_CERT_PASSWORD:-ixdalor}"
 ports=("$@")
-[ ${#ports[@]} -gt 0 ] || ports=(8443 8444)
+[ ${#ports[@]} -gt 0 ] || ports=(8443 8444 8445)
 mkdir -p "$dir"
 cd "$dir"
 
