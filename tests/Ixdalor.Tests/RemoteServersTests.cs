@@ -24,14 +24,14 @@ namespace Ixdalor.Tests
         private const string StandIn = "http://localhost:3843/";
         private static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../"));
         private static readonly string LauncherExe = Root + "003_Launcher/bin/Debug/net48/Launcher.exe";
-        private static readonly Lazy<string> StandInExe = new Lazy<string>(BuildStandIn);
-        // ServiceFixture's service; this handler takes its certificate under Mono.
-        private static readonly HttpClient Https = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (m, c, ch, e) => true }) { BaseAddress = new Uri(ServiceFixture.BaseAddress) };
+        private static readonly string StandInExe = Root + "stubs/RemoteServers/bin/Debug/net48/RemoteServers.exe";
+        private readonly HttpClient Https;
         private readonly string work = Path.GetTempPath() + "remote-servers-" + Guid.NewGuid();
         private Process standIn;
 
         public RemoteServersTests(ServiceFixture service)
         {
+            Https = service.Client;
             Directory.CreateDirectory(work + "/container");
         }
 
@@ -145,7 +145,7 @@ namespace Ixdalor.Tests
                 File.WriteAllText(work + "/container/launcher.version", versions);
                 File.WriteAllText(work + "/container/signature.version", versions);
             }
-            standIn = Start("mono", "\"" + StandInExe.Value + "\" 3843 data " + (versions != null ? "container" : ""), work);
+            standIn = Start("mono", "\"" + StandInExe + "\" 3843 data " + (versions != null ? "container" : ""), work);
             Assert.StartsWith("Listening", standIn.StandardOutput.ReadLine() ?? "not started");
         }
 
@@ -164,15 +164,6 @@ namespace Ixdalor.Tests
         private static Process Start(string program, string arguments, string folder)
         {
             return Process.Start(new ProcessStartInfo(program, arguments) { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-        }
-
-        private static string BuildStandIn()
-        {
-            var build = Start("dotnet", "build stubs/RemoteServers --no-dependencies -nologo -v q", Root);
-            string output = build.StandardOutput.ReadToEnd();
-            build.WaitForExit();
-            Assert.True(build.ExitCode == 0, output);
-            return Root + "stubs/RemoteServers/bin/Debug/net48/RemoteServers.exe";
         }
 
         private static ProxiForOldIEDto Proxy(string path, string controller, string json)

@@ -18,9 +18,18 @@ namespace Ixdalor.Tests
 
         public ServiceFixture()
         {
-            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
             service.StartService(8444);
-            Client = new HttpClient { BaseAddress = new Uri(BaseAddress), Timeout = TimeSpan.FromMinutes(3) };
+            Client = NewClient();
+            Client.BaseAddress = new Uri(BaseAddress);
+        }
+
+        /// <summary>
+        /// A client that takes the service's self-made certificate.
+        /// </summary>
+        public static HttpClient NewClient()
+        {
+            var handler = new HttpClientHandler { ServerCertificateCustomValidationCallback = (message, certificate, chain, errors) => true };
+            return new HttpClient(handler) { Timeout = TimeSpan.FromMinutes(3) };
         }
 
         public HttpClient Client { get; }

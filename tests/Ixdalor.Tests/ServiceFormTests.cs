@@ -17,7 +17,7 @@ namespace Ixdalor.Tests
         {
             try
             {
-                using (var client = new HttpClient())
+                using (var client = ServiceFixture.NewClient())
                 {
                     return client.GetAsync("https://localhost:8445/api/signature/Get").Result.IsSuccessStatusCode;
                 }
