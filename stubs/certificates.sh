@@ -4,6 +4,7 @@
 # their keys, imports them into Mono's user store "My" (the CA into "Trust"), and gives each HTTPS
 # port named (default: 8443, the service's, 8444 and 8445, the tests') a listener certificate for
 # Mono's HttpListener. Running it again does no harm.
+# A user's key with a number shorter than its full length is made again: Mono's store drops that key.
 # Usage: bash stubs/certificates.sh [PORT ...]
 set -eu
 dir="${IXDALOR_CERT_DIR:-$HOME/.ixdalor-certs}"
@@ -20,10 +21,23 @@ if [ ! -f ca.pem ]; then
 fi
 openssl x509 -in ca.pem -outform DER -out ca.cer
 
+short_key() {  # key file: true when its private exponent is shorter than the modulus, or a prime,
+  # exponent or coefficient shorter than half of it
+  openssl rsa -in "$1" -traditional -outform DER 2>/dev/null | openssl asn1parse -inform DER |
+    awk -F: '/INTEGER/ { n++; len = length($NF) / 2; if (n == 2) full = len
+      if ((n == 4 && len < full) || (n >= 5 && len < full / 2)) short = 1 } END { exit !short }'
+}
+
 make_user() {  # name serial common-name
+  if [ -f "$1.pfx" ] && short_key "$1.key"; then rm "$1.pfx"; fi
   if [ ! -f "$1.pfx" ]; then
-    openssl req -newkey rsa:2048 -nodes -keyout "$1.key" -out "$1.csr" \
-      -subj "/C=ES/serialNumber=$2/CN=$3" 2>/dev/null
+    for hash in $(certmgr -list -c My | awk -v s="SERIALNUMBER=$2, CN=$3" \
+      '/Subject Name:/ { m = index($0, s) > 0 } /Unique Hash:/ && m { print $3 }'); do
+      certmgr -del -c My "$hash" >/dev/null
+    done
+    rm -f "$1.key"
+    until [ -f "$1.key" ] && ! short_key "$1.key"; do openssl genrsa -out "$1.key" 2048 2>/dev/null; done
+    openssl req -new -key "$1.key" -out "$1.csr" -subj "/C=ES/serialNumber=$2/CN=$3"
     printf 'basicConstraints=CA:false\nkeyUsage=critical,digitalSignature,nonRepudiation,keyEncipherment\nextendedKeyUsage=clientAuth,emailProtection\n' > "$1.ext"
     openssl x509 -req -in "$1.csr" -CA ca.pem -CAkey ca.key -set_serial "0x$2" -days 3650 \
       -extfile "$1.ext" -out "$1.pem" 2>/dev/null

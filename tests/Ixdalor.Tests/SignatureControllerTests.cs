@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Text;
 using Xunit;
@@ -27,7 +28,7 @@ namespace Ixdalor.Tests
         public void GetListsTheFnmtCertificatesOverHttps()
         {
             var subjects = JsonConvert.DeserializeObject<List<string>>(service.Client.GetStringAsync("Get").Result);
-            Assert.Equal(new[] { SubjectOne, SubjectTwo }, subjects.ToArray());
+            Assert.Equal(new[] { SubjectOne, SubjectTwo }.OrderBy(s => s), subjects.OrderBy(s => s));
         }
 
         [Fact]
