@@ -60,8 +60,8 @@ namespace Launcher
                         string launcherPath = ConfigurationManager.AppSettings["PathToLauncherFile"];
                         sw.WriteLine("ECHO Se va a actualizar el arranque del componente de firma. Pulse una tecla para continuar...");
                         sw.WriteLine("PAUSE");
-                        sw.WriteLine("MOVE " + launcherPath + " " + launcherPath + ".old");
-                        sw.WriteLine("GetFileFromInet.exe " + baseUrl + launcherPath + "." + remoteLauncherVersion + " " + launcherPath );
+                        sw.WriteLine("MOVE \"" + launcherPath + "\" \"" + launcherPath + ".old\"");
+                        sw.WriteLine("GetFileFromInet.exe \"" + baseUrl + launcherPath + "." + remoteLauncherVersion + "\" \"" + launcherPath + "\"");
                         AddMessage("Incluido en script info para actualizar Launcher.");
                     }
                     if (ComponentNedUpdate(this.signatureVersion,this.remoteSignatureVersion))
@@ -69,8 +69,8 @@ namespace Launcher
                         // Hay nueva version del componente
                         sw.WriteLine("ECHO Se va a actualizar el componente de firma. Pulse una tecla para continuar...");
                         sw.WriteLine("PAUSE");
-                        sw.WriteLine("MOVE  " + componentPath + " " + componentPath + ".old");
-                        sw.WriteLine("GetFileFromInet.exe " + baseUrl + componentPath + "." + this.remoteSignatureVersion + " " + componentPath);
+                        sw.WriteLine("MOVE  \"" + componentPath + "\" \"" + componentPath + ".old\"");
+                        sw.WriteLine("GetFileFromInet.exe \"" + baseUrl + componentPath + "." + this.remoteSignatureVersion + "\" \"" + componentPath + "\"");
                         AddMessage("Incluido en script info para actualizar Componente de Firma.");
                     }
                 }
@@ -79,7 +79,8 @@ namespace Launcher
                     //algo ha fallado
                     AddMessage("No se han podido recuperar los datos. Local:" + localDataOk.ToString() + ".Remoto:" + remoteDataOk.ToString() + ".");
                 }
-                sw.WriteLine("START " + componentPath);
+                // START takes its first quoted argument as the window's title, hence the empty one
+                sw.WriteLine("START \"\" \"" + componentPath + "\"");
                 // Hecho lo arrancamos
                 sw.Close();
             }
@@ -215,7 +216,8 @@ namespace Launcher
         /// <returns>true=Necesita Actualización</returns>
         private bool ComponentNedUpdate(string localVersion, string remoteVersion)
         {
-            if (localVersion != null && !localVersion.StartsWith ( remoteVersion) && Regex.IsMatch(remoteVersion , @"^\d+\.\d+\s*$"))
+            Version local, remote;
+            if (localVersion != null && Regex.IsMatch(remoteVersion , @"^\d+\.\d+\s*$") && Version.TryParse(localVersion, out local) && Version.TryParse(remoteVersion, out remote) && local < remote)
             {
                 return true ;
             }
@@ -257,7 +259,7 @@ namespace Launcher
             }
         }
         /// <summary>
-        /// Devuelve y elimina el último mensaje
+        /// Devuelve y elimina el primer mensaje, el más antiguo
         /// </summary>
         /// <returns></returns>
         private String PullMessage()
@@ -265,13 +267,14 @@ namespace Launcher
             String message = null;
             if (messages != null)
             {
-                message = messages[messages.Length-1];
+                message = messages[0];
                 if (messages.Length <= 1)
                 {
                     messages = null;
                 }
                 else
                 {
+                    System.Array.Copy(messages, 1, messages, 0, messages.Length - 1);
                     System.Array.Resize<String>(ref this.messages, messages.Length - 1);
                 }
             }

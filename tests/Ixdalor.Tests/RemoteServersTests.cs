@@ -96,11 +96,11 @@ namespace Ixdalor.Tests
             string[] bat;
             string output = RunLauncher(out bat);
             string exe = ConfigurationManager.OpenExeConfiguration(LauncherExe).AppSettings.Settings["PathToSignatureExe"].Value;
-            string get = "GetFileFromInet.exe " + StandIn + "container/";
+            string get = "GetFileFromInet.exe \"" + StandIn + "container/";
             Assert.Equal(new[]
             {
-                "MOVE Launcher.exe Launcher.exe.old", get + "Launcher.exe.2.0 Launcher.exe",
-                "MOVE  " + exe + " " + exe + ".old", get + exe + ".2.0 " + exe, "START " + exe
+                "MOVE \"Launcher.exe\" \"Launcher.exe.old\"", get + "Launcher.exe.2.0\" \"Launcher.exe\"",
+                "MOVE  \"" + exe + "\" \"" + exe + ".old\"", get + exe + ".2.0\" \"" + exe + "\"", "START \"\" \"" + exe + "\""
             }, bat.Where(line => !line.StartsWith("ECHO") && line != "PAUSE"));
             Assert.Contains("Incluido en script info para actualizar Launcher.", output);
             Assert.Contains("Incluido en script info para actualizar Componente de Firma.", output);
