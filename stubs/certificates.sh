@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Stand-in for the Windows certificate store and the service's HTTPS binding, for Mono.
 # Makes once, with openssl, a test CA whose name holds O=FNMT-RCM and two user certificates with
-# their keys, imports them into Mono's user store "My" (the CA into "Trust"), and gives each HTTPS
+# their keys, imports them into Mono's user store "My" (the CA and its CRL into "Trust"), and gives each HTTPS
 # port named (default: 8443, the service's, 8444 and 8445, the tests') a listener certificate for
 # Mono's HttpListener. Running it again does no harm.
 # A user's key with a number shorter than its full length is made again: Mono's store drops that key.
@@ -20,6 +20,11 @@ if [ ! -f ca.pem ]; then
     -addext "basicConstraints=critical,CA:true" -addext "keyUsage=critical,keyCertSign,cRLSign" 2>/dev/null
 fi
 openssl x509 -in ca.pem -outform DER -out ca.cer
+if [ ! -f ca.crl ]; then  # the CA's empty CRL: Mono's chain check takes a certificate of no known CRL as not valid
+  touch index.txt
+  printf '[ca]\ndefault_ca=d\n[d]\ndatabase=index.txt\ndefault_md=sha256\ndefault_crl_days=3650\ncrl_extensions=e\n[e]\nauthorityKeyIdentifier=keyid:always\n' > ca.cnf
+  openssl ca -gencrl -config ca.cnf -keyfile ca.key -cert ca.pem 2>/dev/null | openssl crl -outform DER -out ca.crl
+fi
 
 short_key() {  # key file: true when its private exponent is shorter than the modulus, or a prime,
   # exponent or coefficient shorter than half of it
@@ -50,6 +55,7 @@ make_user() {  # name serial common-name
 }
 
 certmgr -add -c Trust ca.cer >/dev/null
+certmgr -add -crl Trust ca.crl >/dev/null
 make_user user1 1A2B3C4D01 "PRUEBA UNO USUARIO"
 make_user user2 1A2B3C4D02 "PRUEBA DOS USUARIO"
 

@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Xml;
@@ -143,11 +145,30 @@ namespace IXDALOR.SOLBENOR.SignatureAuth
                     "Invalid XML document; no root element found.");
             }
 
-            var signedXml = new SignedXml(document);
-            signedXml.LoadXml((XmlElement)document.GetElementsByTagName("Signature")[0]);
+            var signatureElement = (XmlElement)document.GetElementsByTagName("Signature")[0];
+            if (signatureElement == null)
+                return false;
 
-            return signedXml.CheckSignature() ? true : false;
+            var signedXml = new SignedXml(document);
+            signedXml.LoadXml(signatureElement);
+
+            return CheckSignatureWithTrustedCertificate(signedXml);
                 
+        }
+
+        /// <summary>
+        /// Check a loaded signature with the certificate in its key information, and that
+        /// certificate itself: its key usage and its chain up to a trusted root of the machine.
+        /// A signature with no certificate, or with one that is not trusted, is not valid.
+        /// </summary>
+        /// <param name="signedXml">Signature loaded from the signed document.</param>
+        internal static bool CheckSignatureWithTrustedCertificate(SignedXml signedXml)
+        {
+            var certificate = signedXml.KeyInfo.OfType<KeyInfoX509Data>()
+                .SelectMany(data => (data.Certificates ?? new ArrayList()).OfType<X509Certificate>())
+                .FirstOrDefault();
+
+            return certificate != null && signedXml.CheckSignature(new X509Certificate2(certificate), false);
         }
     }
 }

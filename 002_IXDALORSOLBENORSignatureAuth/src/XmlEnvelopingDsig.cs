@@ -139,7 +139,7 @@ namespace IXDALOR.SOLBENOR.SignatureAuth
             var signedXml = new SignedXml(xmlDocument);
             signedXml.LoadXml(xmlDocument.DocumentElement);
 
-            return signedXml.CheckSignature() ? true : false;
+            return XmlEnvelopedDsig.CheckSignatureWithTrustedCertificate(signedXml);
         }
         /// <summary>
         /// Verify the signature of a signed XML document.
@@ -156,7 +156,7 @@ namespace IXDALOR.SOLBENOR.SignatureAuth
             var signedXml = new SignedXml(document);
             signedXml.LoadXml(document.DocumentElement);
 
-            return signedXml.CheckSignature() ? true : false;
+            return XmlEnvelopedDsig.CheckSignatureWithTrustedCertificate(signedXml);
         }
     }
 }

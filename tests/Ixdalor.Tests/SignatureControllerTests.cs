@@ -68,6 +68,8 @@ namespace Ixdalor.Tests
             Assert.True(controller.VerifyXmlDsignEnveloped(new SingleRequest { Data = signed }));
             var tampered = Encoding.UTF8.GetString(Convert.FromBase64String(signed)).Replace("<a>1</a>", "<a>2</a>");
             Assert.False(controller.VerifyXmlDsignEnveloped(new SingleRequest { Data = Convert.ToBase64String(Encoding.UTF8.GetBytes(tampered)) }));
+            var forged = XmlDsigTests.Forged("<doc><a>2</a></doc>", false).OuterXml;
+            Assert.False(controller.VerifyXmlDsignEnveloped(new SingleRequest { Data = Convert.ToBase64String(Encoding.UTF8.GetBytes(forged)) }));
         }
 
         [Fact]
