@@ -26,7 +26,8 @@ namespace EU.Europa.EC.Markt.Dss
 
     public enum DigestAlgorithm
     {
-        SHA1
+        SHA1,
+        SHA256
     }
 
     internal static class DocumentBytes

@@ -46,7 +46,8 @@ namespace Ixdalor.Tests
         {
             string signature = Path.GetTempFileName();
             string data = Path.GetTempFileName();
-            File.WriteAllBytes(signature, Convert.FromBase64String(SignDetached()));
+            byte[] signed = Convert.FromBase64String(SignDetached());
+            File.WriteAllBytes(signature, signed);
             File.WriteAllBytes(data, Data);
             var arguments = "cms -verify -inform DER -in \"" + signature + "\" -content \"" + data + "\" -noverify -binary -out /dev/null";
             var start = new ProcessStartInfo("openssl", arguments)
@@ -60,6 +61,7 @@ namespace Ixdalor.Tests
                 openssl.WaitForExit();
                 Assert.True(openssl.ExitCode == 0, error);
             }
+            Assert.Equal("2.16.840.1.101.3.4.2.1", new CmsSignedData(signed).GetSignerInfos().GetSigners().Cast<SignerInformation>().Single().DigestAlgOid); // SHA-256
         }
 
         [Fact]

@@ -30,6 +30,7 @@ namespace Ixdalor.Tests
             Assert.DoesNotContain("Signature #2:", report);
             Assert.Contains("Signature Field Name: signature", report);
             Assert.Contains("Signature Type: ETSI.CAdES.detached", report);
+            Assert.Contains("Signing Hash Algorithm: SHA-256", report);
             Assert.Contains("Signature Validation: Signature is Valid.", report);
         }
 

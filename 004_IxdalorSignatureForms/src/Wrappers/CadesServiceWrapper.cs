@@ -26,14 +26,16 @@ namespace Ixdalor.Signature.Forms.Wrappers
             parameters.SigningCertificate = privateKey.GetCertificate();
             parameters.CertificateChain = privateKey.GetCertificateChain();
             parameters.SigningDate = DateTime.Now;
-            parameters.DigestAlgorithm = DigestAlgorithm.SHA1;
+            parameters.DigestAlgorithm = DigestAlgorithm.SHA256;
             var dataToSign = service.ToBeSigned(toBeSigned, parameters);
             byte[] signatureValue = signatureToken.Sign(dataToSign, parameters.DigestAlgorithm, privateKey);
             var signature = service.SignDocument(toBeSigned, parameters, signatureValue);
-            var signedfile = signature.OpenStream();
-            byte[] output = new byte[signedfile.Length];
-            signedfile.Read(output, 0, (Int32)signedfile.Length);
-            return output;
+            using (var signedfile = signature.OpenStream())
+            {
+                byte[] output = new byte[signedfile.Length];
+                signedfile.Read(output, 0, (Int32)signedfile.Length);
+                return output;
+            }
         }
        
         public static byte[] SignWithCades_Bes_Attached(string subject, byte[] message)
@@ -50,14 +52,16 @@ namespace Ixdalor.Signature.Forms.Wrappers
             parameters.SigningCertificate = privateKey.GetCertificate();
             parameters.CertificateChain = privateKey.GetCertificateChain();
             parameters.SigningDate = DateTime.Now;
-            parameters.DigestAlgorithm = DigestAlgorithm.SHA1;
+            parameters.DigestAlgorithm = DigestAlgorithm.SHA256;
             var dataToSign = service.ToBeSigned(toBeSigned, parameters);
             byte[] signatureValue = signatureToken.Sign(dataToSign, parameters.DigestAlgorithm, privateKey);
             var signature = service.SignDocument(toBeSigned, parameters, signatureValue);
-            var signedfile = signature.OpenStream();
-            byte[] output = new byte[signedfile.Length];
-            signedfile.Read(output, 0, (Int32)signedfile.Length);
-            return output;
+            using (var signedfile = signature.OpenStream())
+            {
+                byte[] output = new byte[signedfile.Length];
+                signedfile.Read(output, 0, (Int32)signedfile.Length);
+                return output;
+            }
         }
 
         public static bool VerifyWithCades_Bes(string subject,byte[] message,byte[] originalMessage)
@@ -70,7 +74,7 @@ namespace Ixdalor.Signature.Forms.Wrappers
             validator.CertificateVerifier = certVerifier;
             validator.ExternalContent = originalDocument;
             var result = validator.ValidateDocument();
-            return result.SignatureInformationList[0].SignatureVerification.SignatureVerificationResult.GetStatus() == Result.ResultStatus.VALID;
+            return result.SignatureInformationList.Count > 0 && result.SignatureInformationList[0].SignatureVerification.SignatureVerificationResult.GetStatus() == Result.ResultStatus.VALID;
         }
 
     }

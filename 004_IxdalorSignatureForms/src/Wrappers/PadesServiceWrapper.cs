@@ -35,7 +35,7 @@ namespace Ixdalor.Signature.Forms.Wrappers
                         );
                         appearance.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC_AND_DESCRIPTION;
                         appearance.SignatureGraphic = GetImage();
-                        IExternalSignature signature = new X509Certificate2Signature(certificate, "SHA-1");
+                        IExternalSignature signature = new X509Certificate2Signature(certificate, "SHA-256");
                         ICollection<Org.BouncyCastle.X509.X509Certificate> chain = new List<Org.BouncyCastle.X509.X509Certificate>();
                         X509Chain ch = new X509Chain();
                         ch.Build(certificate);
