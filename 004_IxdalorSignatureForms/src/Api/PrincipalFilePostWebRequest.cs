@@ -35,7 +35,7 @@ namespace Ixdalor.Signature.Forms.Api
           else
           {
             // When the key is absent, the built-in local address is used.
-            ConfigurationManager.AppSettings.Add("SOLBENOR_TcPdE_FilePrincipalUri", alternativeUri);
+            configurations.AppSettings.Settings.Add("SOLBENOR_TcPdE_FilePrincipalUri", alternativeUri);
             uri = alternativeUri;
           }
         }

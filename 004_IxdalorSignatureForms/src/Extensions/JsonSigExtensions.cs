@@ -24,6 +24,7 @@ namespace Ixdalor.Signature.Forms.Extensions
             JToken sigToken = obj["signature"];
             string sig = sigToken == null ? null : sigToken.ToString();
             if (sig == null) throw new ArgumentException(nameof(obj));
+            obj = (JObject)obj.DeepClone(); // the caller's object keeps its signature
             obj.Remove("signature");
             byte[] signatureArray = Convert.FromBase64String(sig);
             SHA1Managed sha1 = new SHA1Managed();
