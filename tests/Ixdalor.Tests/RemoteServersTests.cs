@@ -73,6 +73,10 @@ namespace Ixdalor.Tests
                 string stored = Directory.GetFiles(work + "/data/directory", controller + ".Update.*.json").Single();
                 Assert.Equal("signed for " + controller, (string)JObject.Parse(File.ReadAllText(stored))["SignedData"]);
             }
+
+            var elsewhere = Proxy("directory/", "procurators", "{}");
+            elsewhere.BaseAddress = "http://localhost:3899/directory/";
+            Assert.IsType<ArgumentException>(Record.Exception(() => new SignatureController().ProxiForOldIE(elsewhere)));
         }
 
         [Fact]

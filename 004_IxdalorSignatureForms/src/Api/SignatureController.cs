@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.Web.Http;
 using System.Security.Cryptography.X509Certificates;
@@ -184,6 +185,11 @@ namespace Ixdalor.Signature.Forms.Api
             if (inputRequest.SignOperation != SignOperation.ProxyForOldIE)
             {
                 throw new IncorrectSignatureOperationException();
+            }
+            // The user's certificate is only presented to the directory API addresses of the configuration.
+            if (!ConfigurationManager.AppSettings["DirectoryApiBaseAddresses"].Split(';').Any(a => new Uri(a).IsBaseOf(new Uri(inputRequest.BaseAddress))))
+            {
+                throw new ArgumentException("The base address is not a directory API address of the configuration: " + inputRequest.BaseAddress, "BaseAddress");
             }
             var wrapper = new CertificateStoreWrapper();
 
