@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Ixdalor.Tests
@@ -49,6 +50,13 @@ namespace Ixdalor.Tests
                 service.Client.GetStringAsync("doWorkOnTowPhasesTow?guid=" + ticket).Result);
             Assert.Equal(0, result.codigo);
             Assert.Equal("dos fases", result.mensaje);
+
+            // First phases that several clients make at once lose no ticket.
+            Parallel.For(0, 10000, i => controller.doWorkOnTowPhasesOne(new SignRequestDtoFromLegacyTdcyPdeOnTowPhases { Ticket = ticket + i, Operation = "echo", Data = "dato " + i }));
+            for (int i = 0; i < 10000; i++)
+            {
+                Assert.Equal("dato " + i, controller.doWorkOnTowPhasesTow(ticket + i).mensaje);
+            }
         }
 
         [Fact]

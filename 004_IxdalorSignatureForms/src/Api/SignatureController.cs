@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
@@ -509,8 +510,8 @@ namespace Ixdalor.Signature.Forms.Api
             return (new ReturnValueFromLegacyTdcyPde { codigo = 0, mensaje = request.Data });
         }
 
-        private static Dictionary<string, string> ieTowPhasesQueries = new Dictionary<string, string>();
-        private static Dictionary<string, string> preIeTowPhasesQueries = new Dictionary<string, string>();
+        private static IDictionary<string, string> ieTowPhasesQueries = new ConcurrentDictionary<string, string>();
+        private static IDictionary<string, string> preIeTowPhasesQueries = new ConcurrentDictionary<string, string>();
 
         [HttpPost]
         public void doWorkOnTowPhasesOne(SignRequestDtoFromLegacyTdcyPdeOnTowPhases rqst)
@@ -536,6 +537,10 @@ namespace Ixdalor.Signature.Forms.Api
                                                                             Data = rqst.Data,
                                                                             Attached = rqst.Attached
                                                                         });
+                }
+                else
+                {
+                    throw new IncorrectSignatureOperationException();
                 }
                 var returnAsSerializedObject = SerializeObject<ReturnValueFromLegacyTdcyPde>(returnValue);
                 ieTowPhasesQueries.Add(rqst.Ticket, returnAsSerializedObject);
