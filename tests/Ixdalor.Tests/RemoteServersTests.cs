@@ -23,7 +23,7 @@ namespace Ixdalor.Tests
         private const string Subject = "CN=PRUEBA UNO USUARIO, SERIALNUMBER=1A2B3C4D01, C=ES";
         private const string StandIn = "http://localhost:3843/";
         private static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../"));
-        private static readonly string LauncherExe = Root + "003_Launcher/bin/Debug/net48/Launcher.exe";
+        private static readonly string LauncherExe = Root + "Launcher/bin/Debug/net48/Launcher.exe";
         private static readonly string StandInExe = Root + "stubs/RemoteServers/bin/Debug/net48/RemoteServers.exe";
         private readonly HttpClient Https;
         private readonly string work = Path.GetTempPath() + "remote-servers-" + Guid.NewGuid();
