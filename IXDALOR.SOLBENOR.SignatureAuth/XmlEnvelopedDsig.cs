@@ -88,7 +88,7 @@ namespace IXDALOR.SOLBENOR.SignatureAuth
         private static XmlDocument GetXmlDocument(XNode originalDocument)
         {
             var xmlDocument = new XmlDocument { PreserveWhitespace = true };
-            xmlDocument.LoadXml(originalDocument.ToString(SaveOptions.DisableFormatting));
+            xmlDocument.LoadXml(originalDocument.ToString(SafeSaveOptions));
             return xmlDocument;
         }
         /// <summary>
@@ -117,8 +117,8 @@ namespace IXDALOR.SOLBENOR.SignatureAuth
         private static XDocument GetSignedDocument(XNode originalDocument, SignedXml signedXml)
         {
             string xml = signedXml.GetXml().OuterXml;
-            var signatureElement = XElement.Parse(xml, LoadOptions.PreserveWhitespace);
-            var signedDocument = XDocument.Load(originalDocument.CreateReader(), LoadOptions.PreserveWhitespace);
+            var signatureElement = XElement.Parse(xml, SafeLoadOptions);
+            var signedDocument = XDocument.Load(originalDocument.CreateReader(), SafeLoadOptions);
 
             if (signedDocument.Root == null)
             {
@@ -137,7 +137,7 @@ namespace IXDALOR.SOLBENOR.SignatureAuth
         public static bool VerifySignature(XNode signedDocument)
         {
             var document = new XmlDocument { PreserveWhitespace = true };
-            document.LoadXml(signedDocument.ToString(SaveOptions.DisableFormatting));
+            document.LoadXml(signedDocument.ToString(SafeSaveOptions));
 
             if (document.DocumentElement == null)
             {

@@ -47,7 +47,7 @@ namespace IXDALOR.SOLBENOR.SignatureAuth
             var signature = GetSignature(originalDocument, certificate);
             var signedDocument = GetSignedDocument(signature);
 
-            if (VerifySignature((XNode)signedDocument))
+            if (VerifySignature(signedDocument))
                 return signedDocument;
             else
                 throw new InvalidOperationException("Signature is invalid.");
@@ -89,7 +89,7 @@ namespace IXDALOR.SOLBENOR.SignatureAuth
         private static XmlDocument GetXmlDocument(XNode originalDocument)
         {
             var xmlDocument = new XmlDocument { PreserveWhitespace = true };
-            xmlDocument.LoadXml(originalDocument.ToString(SaveOptions.DisableFormatting));
+            xmlDocument.LoadXml(originalDocument.ToString(SafeSaveOptions));
             return xmlDocument;
         }
         /// <summary>
@@ -117,8 +117,7 @@ namespace IXDALOR.SOLBENOR.SignatureAuth
         private static XDocument GetSignedDocument(SignedXml signedXml)
         {
             string xml = signedXml.GetXml().OuterXml;
-            var xdoc = XDocument.Parse(xml, LoadOptions.PreserveWhitespace);
-            return xdoc;
+            return XDocument.Parse(xml, SafeLoadOptions);
         }
 
         /// <summary>
@@ -128,7 +127,7 @@ namespace IXDALOR.SOLBENOR.SignatureAuth
         public static bool VerifySignature(XNode signedDocument)
         {
             var xmlDocument = new XmlDocument { PreserveWhitespace = true };
-            xmlDocument.LoadXml(signedDocument.ToString(SaveOptions.DisableFormatting));
+            xmlDocument.LoadXml(signedDocument.ToString(SafeSaveOptions));
 
             if (xmlDocument.DocumentElement == null)
             {
