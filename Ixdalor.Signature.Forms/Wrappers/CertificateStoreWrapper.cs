@@ -13,10 +13,8 @@ namespace Ixdalor.Signature.Forms.Wrappers
             List<X509Certificate2> listedcerts = new List<X509Certificate2>();
             X509Store store = new X509Store(StoreName.My);
             store.Open(OpenFlags.ReadOnly);   
-            var enumerator = store.Certificates.GetEnumerator();
-            while (enumerator.MoveNext())
+            foreach (X509Certificate2 cert in store.Certificates)
             {
-                X509Certificate2 cert = enumerator.Current;
                 if (cert.IssuerName.Name.Contains("O=FNMT"))
                     listedcerts.Add(cert);
             }
