@@ -430,7 +430,7 @@ namespace Ixdalor.Signature.Forms.Api
                     result.codigo = 1;
                     result.mensaje = ex.Message;
                 }
-                System.Threading.Thread.Sleep(contador * 600); ;
+                System.Threading.Thread.Sleep(contador * 600);
                 contador++;
             }
             while (result.codigo != 0 && contador <= 3);
@@ -484,7 +484,7 @@ namespace Ixdalor.Signature.Forms.Api
                 {
                     CertificateStoreWrapper wrapper = new CertificateStoreWrapper();
                     wrapper.ObtainSubjectFromSerialNumber(request.CertSerialNumber);
-                    if (Ixdalor.Signature.Forms.Wrappers.SCardWrapper.isSmartCardAndDevice())
+                    if (SCardWrapper.isSmartCardAndDevice())
                     {
                         result = new ReturnValueFromLegacyTdcyPde { codigo = 0, mensaje = "OK" };
                     }
@@ -566,10 +566,10 @@ namespace Ixdalor.Signature.Forms.Api
             }
             if (ieTowPhasesQueries.ContainsKey(guid))
             {
-                var aux = ieTowPhasesQueries[guid];
+                var serializedReturnValue = ieTowPhasesQueries[guid];
                 ieTowPhasesQueries.Remove(guid);
                 preIeTowPhasesQueries.Remove(guid);
-                return((ReturnValueFromLegacyTdcyPde)DeserializeObject<ReturnValueFromLegacyTdcyPde>(aux));
+                return((ReturnValueFromLegacyTdcyPde)DeserializeObject<ReturnValueFromLegacyTdcyPde>(serializedReturnValue));
             }
             string errorOrStateMessage = (preIeTowPhasesQueries.ContainsKey(guid)?preIeTowPhasesQueries[guid]:"without phase one");
             if (errorOrStateMessage == "error")
@@ -611,9 +611,8 @@ namespace Ixdalor.Signature.Forms.Api
                     string contentId; 
                     if (string.IsNullOrEmpty(ctnt.Headers.ContentDisposition.FileName))
                     {
-                        var mpStream = ctnt.Headers.ContentDisposition.Name.Replace("\"", string.Empty);
+                        contentId = ctnt.Headers.ContentDisposition.Name.Replace("\"", string.Empty);
                         string value = ctnt.ReadAsStringAsync().Result;
-                        contentId = mpStream;
                         if (contentId.ToUpper() == "ISPRINCIPAL")
                         {
                             try
@@ -667,20 +666,20 @@ namespace Ixdalor.Signature.Forms.Api
                     throw new System.ArgumentException("There is not signature cert subject.Please add a cert subject.");
                 }
 
-                var csReadOnlyStreamArray = memFileSt.ToArray();
-                var firstPageResult = PdfTreatmentServiceWrapper.ExtractFirstPage(csReadOnlyStreamArray);
-                var signedFile = PadesServiceWrapper.SignWithPades(subject, csReadOnlyStreamArray);
+                var uploadedFile = memFileSt.ToArray();
+                var firstPageResult = PdfTreatmentServiceWrapper.ExtractFirstPage(uploadedFile);
+                var signedFile = PadesServiceWrapper.SignWithPades(subject, uploadedFile);
                 var principalResponse = PrincipalFilePostWebRequest.GenerateStreamRequest(subject, solbenorMessageId, fileName, signedFile, false);
-                string principalStreamTask;
-                string firstPageStreamTask;
+                string principalResponseText;
+                string firstPageResponseText;
                 HttpResponseMessage result;
                 using (HttpWebResponse response = (HttpWebResponse)principalResponse.GetResponse())
                 {
                     using (StreamReader stremRd = new StreamReader(response.GetResponseStream()))
                     {
-                        principalStreamTask = stremRd.ReadToEnd();
-                        object o = JsonConvert.DeserializeObject(principalStreamTask);
-                        solbenorMessageId = (Guid)Guid.Parse(((dynamic)o).solbenorMessageId.ToString());
+                        principalResponseText = stremRd.ReadToEnd();
+                        object o = JsonConvert.DeserializeObject(principalResponseText);
+                        solbenorMessageId = Guid.Parse(((dynamic)o).solbenorMessageId.ToString());
                         result = new HttpResponseMessage(response.StatusCode);
                     }
                 }
@@ -689,7 +688,7 @@ namespace Ixdalor.Signature.Forms.Api
                 {
                     using (StreamReader stremRd = new StreamReader(response.GetResponseStream()))
                     {
-                        firstPageStreamTask = stremRd.ReadToEnd();
+                        firstPageResponseText = stremRd.ReadToEnd();
                         result1 = new HttpResponseMessage(response.StatusCode);
                     }
                 }
@@ -697,7 +696,7 @@ namespace Ixdalor.Signature.Forms.Api
                 {
                     result.StatusCode = result1.StatusCode;
                 }
-                result.Content = new StringContent("[" + principalStreamTask + ", " + firstPageStreamTask + "]", System.Text.Encoding.UTF8, "application/json");
+                result.Content = new StringContent("[" + principalResponseText + ", " + firstPageResponseText + "]", System.Text.Encoding.UTF8, "application/json");
 
                 return result;
             }
