@@ -30,8 +30,7 @@ namespace Ixdalor.Signature.Forms.Api
         public IEnumerable<string> Get()
         {
             CertificateStoreWrapper wrapper = new CertificateStoreWrapper();
-            var res = wrapper.GetFnmtCertificates().Select(c => c.Subject).ToList();
-            return (res);
+            return (wrapper.GetFnmtCertificates().Select(c => c.Subject).ToList());
         }
 
         [HttpPost]
